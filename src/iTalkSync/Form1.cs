@@ -739,11 +739,13 @@ namespace iTalkSync
             {
                 MessageBox.Show("Apple's Bonjour doesn't seem to be installed. Please install it.", "iTalk Sync");
                 Application.Exit();
+                return;
             }
             catch (BonjourWontStartException)
             {
                 MessageBox.Show("Apple's Bonjour Service will not start.  Please reinstall Bonjour.", "iTalk Sync");
                 Application.Exit();
+                return;
             }
             if (!UserHadRebooted())
             {
