@@ -69,6 +69,8 @@ namespace Phone
             UnixSignal.WaitAny(new UnixSignal[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) });
             discovery.Unadvertise(profile);
             Console.WriteLine("Stopped");
+            // Makaretu's listeners could keep the process alive after Main returns.
+            Environment.Exit(0);
         }
 
         private static void MakeWav(string name, int rate, int seconds)
@@ -174,7 +176,16 @@ namespace Phone
                             Dictionary<string, object> stored = new Dictionary<string, object>();
                             stored["name"] = edits["name"];
                             stored["notes"] = edits["notes"];
-                            File.WriteAllText(wav + ".plist", PropertyList.Write(stored));
+                            // Written aside and then moved into place, so a reader never sees a half-written file.
+                            File.WriteAllText(wav + ".tmp", PropertyList.Write(stored));
+                            if (File.Exists(wav + ".plist"))
+                            {
+                                File.Replace(wav + ".tmp", wav + ".plist", null);
+                            }
+                            else
+                            {
+                                File.Move(wav + ".tmp", wav + ".plist");
+                            }
                             Console.WriteLine("Stored the name and notes of {0}", parts[2]);
                             break;
                         }

@@ -29,6 +29,7 @@ namespace iTalkSync.Clients
         private string _baseUrl;
         private bool _connected;
         private volatile bool _cancel;
+        private volatile bool _closed;
         private HttpWebRequest _downloadRequest;
 
         private MemoryMappedFile _dropMap;
@@ -295,6 +296,11 @@ namespace iTalkSync.Clients
             {
                 SendDisconnect();
                 StopFindingServices();
+                this._closed = true;
+                foreach (FileSystemWatcher watcher in this._watchers)
+                {
+                    watcher.Dispose();
+                }
                 this._form.FinalClose();
             });
         }
@@ -511,6 +517,12 @@ namespace iTalkSync.Clients
             while (true)
             {
                 this._dropEvent.WaitOne();
+                if (this._closed)
+                {
+                    // The event is named: a closed Client hands the signal on to the one still open.
+                    this._dropEvent.Set();
+                    return;
+                }
                 string folder;
                 this._dropMutex.WaitOne();
                 try
