@@ -33,16 +33,16 @@ namespace iTalkSync
 		private System.Windows.Forms.ImageList imageList1;
 		private System.Windows.Forms.ListView recordingsListView;
 
-        [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("user32.dll", CallingConvention = CallingConvention.StdCall)]
         private static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
 
-        [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("user32.dll", CallingConvention = CallingConvention.StdCall)]
         private static extern bool AppendMenu(IntPtr hMenu, int uFlags, IntPtr uIDNewItem, String lpNewItem);
 
-        [DllImport("user32", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("user32", CallingConvention = CallingConvention.StdCall)]
         private static extern bool InsertMenu(IntPtr hMenu, Int32 uPosition, Int32 uFlags, IntPtr uIDNewItem, String lpNewItem);
 
-        [DllImport("user32", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("user32", CallingConvention = CallingConvention.StdCall)]
         private static extern bool SetMenuItemBitmaps(IntPtr hMenu, Int32 uPosition, Int32 uFlags, IntPtr hBitmapUnchecked, IntPtr hBitmapChecked);
 
         private System.Windows.Forms.MenuItem sysPopUp;
@@ -658,8 +658,19 @@ namespace iTalkSync
             }
             if (bonjourService.Status != ServiceControllerStatus.Running)
             {
-                bonjourService.Start();
-                bonjourService.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 15));
+                try
+                {
+                    bonjourService.Start();
+                    bonjourService.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 15));
+                }
+                catch (InvalidOperationException)
+                {
+                    throw new BonjourWontStartException();
+                }
+                catch (System.ServiceProcess.TimeoutException)
+                {
+                    throw new BonjourWontStartException();
+                }
 
                 if (bonjourService.Status != ServiceControllerStatus.Running)
                 {
@@ -802,6 +813,7 @@ namespace iTalkSync
             {
                SolidBrush fillBrush = new SolidBrush(SystemColors.Highlight);
                e.Graphics.FillRectangle(fillBrush, e.Bounds);
+               fillBrush.Dispose();
                e.DrawFocusRectangle();
             }
             else
@@ -842,6 +854,9 @@ namespace iTalkSync
             Rectangle r4;
             r4 = new Rectangle(e.Bounds.Left + 230 + 64 + 10 + (64 - (int)fileSizeFSize.Width), e.Bounds.Top + 30, 64, 16);
             e.Graphics.DrawString(recording.GetDurationString(), fileFont, grayBrush, r4, StringFormat.GenericDefault);
+            grayBrush.Dispose();
+            titleFont.Dispose();
+            fileFont.Dispose();
 
             e.DrawFocusRectangle();
 
@@ -907,6 +922,7 @@ namespace iTalkSync
             {
                SolidBrush fillBrush = new SolidBrush(SystemColors.Highlight);
                e.Graphics.FillRectangle(fillBrush, e.Bounds);
+               fillBrush.Dispose();
                e.DrawFocusRectangle();
             }
             else
@@ -928,7 +944,11 @@ namespace iTalkSync
 
             Font textFont = new Font(SystemFonts.DefaultFont.Name, 16);
             Rectangle r = new Rectangle(e.Bounds.Left+20, e.Bounds.Top + 6, 390, 23);
-            e.Graphics.DrawString((string)this.servicesListBox.Items[e.Index], textFont, textBrush,r , StringFormat.GenericDefault);
+            if (e.Index >= 0)
+            {
+                e.Graphics.DrawString((string)this.servicesListBox.Items[e.Index], textFont, textBrush,r , StringFormat.GenericDefault);
+            }
+            textFont.Dispose();
        
            
             e.DrawFocusRectangle();
@@ -1374,6 +1394,7 @@ namespace iTalkSync
 
             Graphics graphics = this.CreateGraphics();
             SizeF size = graphics.MeasureString(newText, this.sendButton.Font);
+            graphics.Dispose();
             Size oldSize = this.sendButton.Size;
             oldSize.Width = (int)size.Width + 15;
             this.sendButton.Size = oldSize;

@@ -141,7 +141,7 @@ namespace iTalkSync
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "SplashScreen";
             this.TopMost = true;
-            this.Leave += new System.EventHandler(this.SplashScreen_Leave);
+            this.Deactivate += new System.EventHandler(this.SplashScreen_Leave);
             this.Click += new System.EventHandler(this.SplashScreen_Click);
             this.ResumeLayout(false);
 
@@ -176,6 +176,7 @@ namespace iTalkSync
                 Bitmap bmp = new Bitmap(this.GetType(), "griffinlogo.png");
                 // Scaled into an 83x22 box, the same size the footer uses for its logo.
                 graph.DrawImage(bmp, new Rectangle(318, 270, 83, 22));
+                bmp.Dispose();
                 using (SolidBrush m = new SolidBrush(Color.Black))
                 {
                     using (Font s = new Font("Lucida Sans Unicode", 10, FontStyle.Bold))
@@ -183,6 +184,7 @@ namespace iTalkSync
                         graph.DrawString("Version " + Form1.Version + " (" + Form1.Build + ")", s, m, new PointF(50, 64));
                         SolidBrush red = new SolidBrush(Color.Red);
                         graph.DrawString(@"Public Beta", s, red, new PointF(50, 82));
+                        red.Dispose();
                         graph.DrawString(Form1.BuildDate, s, m, new PointF(50, 100));
                         graph.DrawString("Copyright ©2008 Northwind", s, m, new PointF(50, 120));
                         graph.DrawString("Devices, Inc., All Rights", s, m, new PointF(50, 138));

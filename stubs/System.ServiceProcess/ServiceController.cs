@@ -37,10 +37,18 @@ namespace System.ServiceProcess
             if (this.Status != desiredStatus)
             {
                 Thread.Sleep(timeout);
+                throw new TimeoutException("Time out has expired and the operation has not been completed.");
             }
         }
 
         public void Close()
+        {
+        }
+    }
+
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message)
         {
         }
     }
