@@ -141,7 +141,7 @@ namespace iTalkSync
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "SplashScreen";
             this.TopMost = true;
-            this.Deactivate += new System.EventHandler(this.SplashScreen_Leave);
+            this.Deactivate += new System.EventHandler(this.SplashScreen_Deactivate);
             this.Click += new System.EventHandler(this.SplashScreen_Click);
             this.ResumeLayout(false);
 
@@ -437,7 +437,7 @@ namespace iTalkSync
 
         #endregion    // SplashScreen_Click
 
-        #region SplashScreen_Leave
+        #region SplashScreen_Deactivate
 
         /// <summary>
         /// Routine to handle the fact that the user may be taking the focus away 
@@ -446,12 +446,12 @@ namespace iTalkSync
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void SplashScreen_Leave(object sender, EventArgs e)
+        private void SplashScreen_Deactivate(object sender, EventArgs e)
         {
             this.Close();
         }
 
-        #endregion    // SplashScreen_Leave
+        #endregion    // SplashScreen_Deactivate
 
         #endregion    // Thread Utilities
     }
