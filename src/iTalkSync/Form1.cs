@@ -906,7 +906,7 @@ namespace iTalkSync
             e.Effect = DragDropEffects.None;
         }
 
-        private void RecordingsListBox_DragOver(object sender, DragEventArgs e)
+        private void RecordingsListView_DragOver(object sender, DragEventArgs e)
         {
             e.Effect = DragDropEffects.None;
         }
