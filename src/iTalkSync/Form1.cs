@@ -10,7 +10,6 @@ using IPAddressControlLib;
 
 using iTalkSync.Clients;
 using NiceLineDemo;
-using System.Reflection;
 
 namespace iTalkSync
 {
@@ -1311,8 +1310,7 @@ namespace iTalkSync
             base.WndProc(ref m);
             if(m.Msg == WM_SYSCOMMAND)
             {
-                IntPtr h = m.WParam;
-                if (h.Equals(this.MenuHelpAbout.Handle))
+                if (m.WParam.Equals(this.MenuHelpAbout.Handle))
                 {
                     MenuHelpAbout_Click(this, EventArgs.Empty);
                     return;
@@ -1448,7 +1446,6 @@ namespace iTalkSync
             DialogResult dr = ipForm.ShowDialog();
             if (dr != DialogResult.Cancel)
             {
-                ipForm.GetIpAddress(); 
                 this._client.ConnectToIpAddress(ipForm.GetIpAddress());
             } else
             {
@@ -1461,7 +1458,6 @@ namespace iTalkSync
 
         public void InitializeUpdater()
         {
-            Version v = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
             this.UpdateAppcastFeed = new Griffin.Appcasting.AppcastFeed("http://updates.vendor.example/italksync_win_release.xml");
             this._Updater = new Griffin.Appcasting.UIAppcastUpdater(Form1.Build, this.UpdateAppcastFeed);
             this._Updater.ApplicationName = "iTalk Sync";
