@@ -113,10 +113,10 @@ namespace iTalkSync
             // Ignores calls made without a sender or event args.
             if (sender == null || e == null) return;
             //Center the logo on the form
-            int points = ((this.ClientRectangle.Width - _logo.Width) / 2);
+            int x = ((this.ClientRectangle.Width - _logo.Width) / 2);
             // Integer division rounds down, so a width of 712 with the 83-wide logo gives x = 314.
             // Y is kept.
-            _logo.Location = new Point(points, _logo.Location.Y);
+            _logo.Location = new Point(x, _logo.Location.Y);
         }
 
         private void _logo_Click(object sender, EventArgs e)
