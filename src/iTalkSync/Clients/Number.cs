@@ -75,11 +75,11 @@ namespace iTalkSync.Clients
         }
         public override float FloatValue()
         {
-            return (float)(this._value ? 1 : 0);
+            return this._value ? 1 : 0;
         }
         public override double DoubleValue()
         {
-            return (double)(this._value ? 1 : 0);
+            return this._value ? 1 : 0;
         }
     }
 
