@@ -13,7 +13,7 @@ using Xunit;
 
 namespace iTalkSync.Tests
 {
-    /// <summary>Jobs 1 (the start's checks) and 10-13 through Form1, the real updater, the splash, the error report and the footer.</summary>
+    /// <summary>The start's checks, About, the update checks, the error report and the footer, through Form1 and the real updater.</summary>
     public class FormTests
     {
         private static readonly string Home = Environment.GetEnvironmentVariable("HOME");

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace iTalkSync.Tests
 {
-    /// <summary>The phone jobs: Form1 with the real Client against the phone stand-ins.</summary>
+    /// <summary>Finding, connecting to and working with a phone: Form1 with the real Client against the phone stand-ins.</summary>
     public class PhoneTests
     {
         const string Looking = "Looking for iPhones...";
